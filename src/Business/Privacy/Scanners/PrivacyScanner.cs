@@ -154,10 +154,11 @@ namespace Business.Privacy.Scanners
 
                             sectionNode.SectionName = programs.Name + "  " + description1;
                             sectionNode.VerifyCheckState();
-                            // A section is added to the root only when it holds leaves; at this
-                            // point the same section object can be added more than once.
+                            // A section is added to the root only when it holds leaves, and
+                            // once: an earlier add of the same section is removed first.
                             if (sectionNode.Nodes.Count > 0)
                             {
+                                DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Remove(sectionNode);
                                 DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(sectionNode);
                                 DataContext.OneClickScanState.CurrentScanner.RootNode.Problem = description2;
                             }
