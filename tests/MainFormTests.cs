@@ -20,10 +20,6 @@ namespace OneClickCleaner.Tests
             {
                 form.Show();
                 form.ScanButton.PerformClick();
-                form.StopButton.PerformClick();
-                PumpUntil(() => form.StatusLabel.Text == "Scan aborted");
-
-                form.ScanButton.PerformClick();
                 TreeNode entry = null;
                 PumpUntil(() => (entry = FindTreeNode(form.ProblemTree.Nodes, "OneClickCleanerTests")) != null);
                 int selectedCount = DataContext.OneClickScanState.StartupProcessesItemsSelectedCount;
@@ -40,6 +36,10 @@ namespace OneClickCleaner.Tests
                 form.FixButton.PerformClick();
                 PumpUntil(() => form.StatusLabel.Text == "Fix finished");
                 Assert.Null(GetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTests"));
+
+                form.ScanButton.PerformClick();
+                form.StopButton.PerformClick();
+                PumpUntil(() => form.StatusLabel.Text == "Scan aborted");
             }
         }
 

@@ -132,7 +132,6 @@ namespace OneClickCleaner.Tests
             System.EventHandler onFinished = (sender, e) => finished++;
             OneClickScanLogic.ScanAborted += onAborted;
             OneClickScanLogic.ScanFinished += onFinished;
-
             OneClickScanLogic.StartScan(new TreeModel());
             Thread.Sleep(50);
             OneClickScanLogic.AbortScan();

@@ -26,7 +26,7 @@ namespace Common
                 {
                     File.AppendAllText(_logPath, string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}{3}", DateTime.Now, level, message, Environment.NewLine));
                 }
-                catch (IOException)
+                catch (Exception)
                 {
                     // A log that cannot be written must not end the work that is being logged.
                 }

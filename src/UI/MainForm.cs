@@ -53,13 +53,16 @@ namespace UI
             _refreshTimer.Start();
         }
 
-        protected override void OnFormClosed(FormClosedEventArgs e)
+        protected override void Dispose(bool disposing)
         {
-            _refreshTimer.Stop();
-            OneClickScanLogic.ScanFinished -= OneClickScanLogic_ScanFinished;
-            OneClickScanLogic.ScanAborted -= OneClickScanLogic_ScanAborted;
-            OneClickScanLogic.FixFinished -= OneClickScanLogic_FixFinished;
-            base.OnFormClosed(e);
+            if (disposing)
+            {
+                _refreshTimer.Dispose();
+                OneClickScanLogic.ScanFinished -= OneClickScanLogic_ScanFinished;
+                OneClickScanLogic.ScanAborted -= OneClickScanLogic_ScanAborted;
+                OneClickScanLogic.FixFinished -= OneClickScanLogic_FixFinished;
+            }
+            base.Dispose(disposing);
         }
 
         private void ScanButton_Click(object sender, EventArgs e)
