@@ -42,12 +42,11 @@ namespace OneClickCleaner.Tests
             }
         }
 
-        protected string CreateFile(string relativePath)
+        protected void CreateFile(string relativePath)
         {
             string path = Path.Combine(Folder, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "data");
-            return path;
         }
 
         /// <summary>
