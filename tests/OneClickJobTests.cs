@@ -75,19 +75,23 @@ namespace OneClickCleaner.Tests
         {
             SetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTests", "\"C:\\Tools\\one click.exe\" /quiet");
             SetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTestsInstalled", Path.Combine(Folder, @"ProgramFiles\app.exe"));
+            SetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTestsMalware", @"C:\Tools\msblast.exe");
 
             TreeModel treeModel = Scan();
 
             BadRegistryKey startupItems = (BadRegistryKey)DataContext.OneClickScanState.ProcessesNodes.Single().Nodes.First(node => ((BadRegistryKey)node).Problem == "Startup Items");
             BadRegistryKey entry = startupItems.Nodes.Cast<BadRegistryKey>().Single(node => node.Problem == "OneClickCleanerTests");
             Assert.DoesNotContain(startupItems.Nodes.Cast<BadRegistryKey>(), node => node.Problem == "OneClickCleanerTestsInstalled");
+            BadRegistryKey malware = startupItems.Nodes.Cast<BadRegistryKey>().Single(node => node.Problem == "OneClickCleanerTestsMalware");
             Assert.Equal(CheckState.Unchecked, entry.Checked);
-            entry.Checked = CheckState.Checked;
-            DataContext.OneClickScanState.StartupProcessesItemsSelectedCount++;
+            entry.Checked = malware.Checked = CheckState.Checked;
+            DataContext.OneClickScanState.StartupProcessesItemsSelectedCount += 2;
 
-            Fix(treeModel, new[] { entry }, OneClickScanOverallAreaEnum.StartupProcesses);
+            // The malware entry has no process to kill: it is removed like any other entry.
+            Fix(treeModel, new[] { entry, malware }, OneClickScanOverallAreaEnum.StartupProcesses);
 
             Assert.Null(GetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTests"));
+            Assert.Null(GetRegistryValue(Registry.CurrentUser, RunKey, "OneClickCleanerTestsMalware"));
         }
 
         [Fact]
@@ -134,14 +138,70 @@ namespace OneClickCleaner.Tests
             OneClickScanLogic.ScanFinished += onFinished;
             OneClickScanLogic.StartScan(new TreeModel());
             Thread.Sleep(50);
+            // A restart aborts the running scan, which leaves the new one running and abortable.
+            OneClickScanLogic.StartScan(new TreeModel());
+            Thread.Sleep(50);
+            bool isRestartScanning = OneClickScanLogic.IsScanning;
             OneClickScanLogic.AbortScan();
             Thread.Sleep(1000);
 
             OneClickScanLogic.ScanAborted -= onAborted;
             OneClickScanLogic.ScanFinished -= onFinished;
-            Assert.Equal(1, aborted);
+            Assert.True(isRestartScanning);
+            Assert.Equal(2, aborted);
             Assert.Equal(0, finished);
             Assert.False(OneClickScanLogic.IsScanning);
+        }
+
+        [Fact]
+        public void RestartedAndAbortedFixesEndTheirRestorePoints()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                CreateFile(string.Format(@"LOCALAPPDATA\CrashDumps\{0}.dmp", i));
+            }
+            TreeModel treeModel = Scan();
+            BadRegistryKey[] dumps = Leaves(DataContext.OneClickScanState.PrivacyNodes).ToArray();
+            foreach (BadRegistryKey leaf in Leaves(treeModel.Nodes).Except(dumps))
+            {
+                leaf.Checked = CheckState.Unchecked;
+            }
+            int aborted = 0;
+            int finished = 0;
+            System.EventHandler onAborted = (sender, e) => aborted++;
+            System.EventHandler onFinished = (sender, e) => finished++;
+            OneClickScanLogic.FixAborted += onAborted;
+            OneClickScanLogic.FixFinished += onFinished;
+            int logLength = File.Exists("restorepoints.log") ? File.ReadAllLines("restorepoints.log").Length : 0;
+            // Without fixing, each checked item takes 50 ms, so both fixes are stopped midway.
+            Config.EnableFixing = false;
+            try
+            {
+                OneClickScanLogic.StartFix(new[] { OneClickScanOverallAreaEnum.PrivacyFiles }.ToList());
+                Thread.Sleep(100);
+                OneClickScanLogic.StartFix(new[] { OneClickScanOverallAreaEnum.PrivacyFiles }.ToList());
+                Thread.Sleep(100);
+                Assert.True(OneClickScanLogic.IsFixing);
+                OneClickScanLogic.AbortFix();
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                Config.EnableFixing = true;
+                OneClickScanLogic.FixAborted -= onAborted;
+                OneClickScanLogic.FixFinished -= onFinished;
+            }
+
+            string[] restorePoints = File.ReadAllLines("restorepoints.log").Skip(logLength).ToArray();
+            Assert.Equal(4, restorePoints.Length);
+            for (int i = 0; i < restorePoints.Length; i += 2)
+            {
+                string[] begin = restorePoints[i].Split(' ');
+                string[] end = restorePoints[i + 1].Split(' ');
+                Assert.Equal(new[] { "100", "101", begin[1] }, new[] { begin[0], end[0], end[1] });
+            }
+            Assert.Equal(2, aborted);
+            Assert.Equal(0, finished);
         }
 
         [Fact]

@@ -144,8 +144,10 @@ namespace Business
                 try
                 {
                     // Thread.Abort raises ThreadAbortException in the worker, whose finally block
-                    // still runs and resets the state.
+                    // still runs and resets the state; Join waits for it, so a restart's new thread
+                    // is not reset by the old one.
                     _threadScanMain.Abort();
+                    _threadScanMain.Join();
                 }
                 catch (Exception ex)
                 {
@@ -171,6 +173,7 @@ namespace Business
         }
         private static void StartFix_Threaded(object obj)
         {
+            long currentRestorePoint = 0;
             try
             {
                 _isFixAborted = false;
@@ -223,9 +226,8 @@ namespace Business
                     itemsToFixCount += DataContext.OneClickScanState.RegistryProblemsItemsSelectedCount;
                 }
 
-                // The restore point is opened before any change and closed after the loop; on an
-                // exception the EndRestore call is skipped.
-                long currentRestorePoint = 0;
+                // The restore point is opened before any change and closed in the finally block,
+                // so an error or abort after it opened still closes it.
                 if (Options.Instance.GeneralSettings.CreateRestorePointBeforeFixing)
                 {
                     Common.SysRestoreHelper.StartRestore(string.Format("Before {0} Registry Fix", Application.ProductName), out currentRestorePoint);
@@ -236,11 +238,6 @@ namespace Business
                 {
                     FixNode_Recursive(node, overallAreasToFix, ref fixedItemsCount, itemsToFixCount);
                 }
-
-                if (Options.Instance.GeneralSettings.CreateRestorePointBeforeFixing)
-                {
-                    Common.SysRestoreHelper.EndRestore(currentRestorePoint);
-                }
             }
             catch (Exception ex)
             {
@@ -248,6 +245,10 @@ namespace Business
             }
             finally
             {
+                if (currentRestorePoint != 0)
+                {
+                    Common.SysRestoreHelper.EndRestore(currentRestorePoint);
+                }
                 // Always reported as 100 when the thread ends, whether it finished, failed or was
                 // aborted.
                 DataContext.OneClickScanState.FixingProgress = 100;
@@ -296,7 +297,7 @@ namespace Business
                                 {
                                     string strdirectory = System.IO.Path.GetDirectoryName(privacyScanner.Path);
                                     string strfile = System.IO.Path.GetFileName(privacyScanner.Path);
-                                    string[] filelist = System.IO.Directory.GetFiles(strdirectory, strfile);
+                                    string[] filelist = System.IO.Directory.Exists(strdirectory) ? System.IO.Directory.GetFiles(strdirectory, strfile) : new string[0];
 
                                     foreach (string fi in filelist)
                                     {
@@ -312,11 +313,12 @@ namespace Business
                                     }
                                 }
                             }
-                            if (node.OneClickScanOverallAreas.Contains(OneClickScanOverallAreaEnum.MalwareProcesses) ||
-                                node.OneClickScanOverallAreas.Contains(OneClickScanOverallAreaEnum.ActiveProcesses))
+                            if ((node.OneClickScanOverallAreas.Contains(OneClickScanOverallAreaEnum.MalwareProcesses) ||
+                                node.OneClickScanOverallAreas.Contains(OneClickScanOverallAreaEnum.ActiveProcesses)) && node.StartupProcess == null)
                             {
                                 // For process nodes the process id is stored in subRegKey by the
-                                // process scanner.
+                                // process scanner; a malware startup item has none and is only
+                                // removed from startup below.
                                 ProcessInfoLogic.KillByProcessId(int.Parse(node.subRegKey));
                             }
                             if (node.OneClickScanOverallAreas.Contains(OneClickScanOverallAreaEnum.StartupProcesses))
@@ -364,7 +366,10 @@ namespace Business
             {
                 try
                 {
+                    // Join waits for the worker's finally block, so a restart's new thread is not
+                    // reset by the old one.
                     _threadFixMain.Abort();
+                    _threadFixMain.Join();
                 }
                 catch (Exception ex)
                 {

@@ -103,7 +103,9 @@ namespace Business.Privacy.Scanners
                             {
                                 string strdirectory = System.IO.Path.GetDirectoryName(privacyScannerPath.Path);
                                 string strfile = System.IO.Path.GetFileName(privacyScannerPath.Path);
-                                string[] filelist = System.IO.Directory.GetFiles(strdirectory, strfile);
+                                // A missing folder has no matches, so the other paths are still
+                                // scanned.
+                                string[] filelist = Directory.Exists(strdirectory) ? System.IO.Directory.GetFiles(strdirectory, strfile) : new string[0];
                                 ulong fcount = 0;
                                 ulong fsize = 0;
                                 foreach (string fi in filelist)

@@ -38,8 +38,8 @@ namespace Business.Processes.Scanners
 
                     if (processInfoType != ProcessInfoTypeEnum.UserInstalled)
                     {
-                        // Startup items are always created unchecked, but malware ones still raise
-                        // MalwareProcessesItemsSelectedCount.
+                        // Startup items are always created unchecked, so none of them counts as
+                        // selected until it is checked.
                         BadRegistryKey node = new BadRegistryKey(CheckState.Unchecked, startupItem.Item, startupItem.Path, "", startupItem.Args);
                         node.StartupProcess = startupItem;
 
@@ -49,7 +49,6 @@ namespace Business.Processes.Scanners
                         if (processInfoType == ProcessInfoTypeEnum.Malware)
                         {
                             DataContext.OneClickScanState.MalwareProcessesItemsToFixCount++;
-                            DataContext.OneClickScanState.MalwareProcessesItemsSelectedCount++;
                             node.OneClickScanOverallAreas.Add(OneClickScanOverallAreaEnum.MalwareProcesses);
                         }
                         DataContext.OneClickScanState.StartupProcessesItemsToFixCount++;
