@@ -117,10 +117,7 @@ namespace OneClickCleaner.Tests
         /// </summary>
         protected static void Fix(TreeModel treeModel, BadRegistryKey[] ownLeaves, params OneClickScanOverallAreaEnum[] areas)
         {
-            foreach (BadRegistryKey leaf in Leaves(treeModel.Nodes).Except(ownLeaves))
-            {
-                leaf.Checked = CheckState.Unchecked;
-            }
+            UncheckAllBut(treeModel, ownLeaves);
             using (ManualResetEventSlim finished = new ManualResetEventSlim())
             {
                 EventHandler onFinished = (sender, e) => finished.Set();
@@ -129,6 +126,14 @@ namespace OneClickCleaner.Tests
                 bool isFinished = finished.Wait(TimeSpan.FromMinutes(2));
                 OneClickScanLogic.FixFinished -= onFinished;
                 Assert.True(isFinished, "the fix did not finish");
+            }
+        }
+
+        protected static void UncheckAllBut(TreeModel treeModel, BadRegistryKey[] ownLeaves)
+        {
+            foreach (BadRegistryKey leaf in Leaves(treeModel.Nodes).Except(ownLeaves))
+            {
+                leaf.Checked = CheckState.Unchecked;
             }
         }
 

@@ -161,11 +161,7 @@ namespace OneClickCleaner.Tests
                 CreateFile(string.Format(@"LOCALAPPDATA\CrashDumps\{0}.dmp", i));
             }
             TreeModel treeModel = Scan();
-            BadRegistryKey[] dumps = Leaves(DataContext.OneClickScanState.PrivacyNodes).ToArray();
-            foreach (BadRegistryKey leaf in Leaves(treeModel.Nodes).Except(dumps))
-            {
-                leaf.Checked = CheckState.Unchecked;
-            }
+            UncheckAllBut(treeModel, Leaves(DataContext.OneClickScanState.PrivacyNodes).ToArray());
             int aborted = 0;
             int finished = 0;
             System.EventHandler onAborted = (sender, e) => aborted++;
