@@ -40,22 +40,21 @@ namespace Business.Privacy.Scanners
         {
             try
             {
-                description2 = string.Empty;
+                rootDescription = string.Empty;
                 // Run-wide totals reset per Scan; the per-application totals reset inside the
                 // loop.
                 Ctotalfile = 0;
                 Ctotalsize = 0;
-                foreach (PrivacyScannerApplication programs in _privacyScannerRoot.ChildItems)
+                foreach (PrivacyScannerApplication application in _privacyScannerRoot.ChildItems)
                 {
                     ulong sctotalfile = 0;
                     ulong sctotalsize = 0;
-                    description1 = string.Empty;
+                    sectionDescription = string.Empty;
 
                     BadRegistryKey sectionNode = new BadRegistryKey("", "", "", "");
-                    foreach (PrivacyScannerPath PrivacyScannerPathItem in programs.ChildItems)
+                    foreach (PrivacyScannerPath privacyScannerPath in application.ChildItems)
                     {
-                        PrivacyScannerPath privacyScannerPath = PrivacyScannerPathItem;
-                        string description3 = "";
+                        string pathDescription = "";
 
                         if (Options.Instance.PrivacySettings.Contains(privacyScannerPath.Id))
                         {
@@ -70,7 +69,7 @@ namespace Business.Privacy.Scanners
                                         if (DirectoryHelper.DirSize(new DirectoryInfo(privacyScannerPath.Path)) != 0 ||
                                             Directory.GetFiles(privacyScannerPath.Path, "*.*", SearchOption.AllDirectories).Length != 0)
                                         {
-                                            description3 = string.Format("{0} Files - {1}", Directory.GetFiles(privacyScannerPath.Path, "*.*", SearchOption.AllDirectories).Length, SizeHelper.GetSize(DirectoryHelper.DirSize(new DirectoryInfo(privacyScannerPath.Path))));
+                                            pathDescription = string.Format("{0} Files - {1}", Directory.GetFiles(privacyScannerPath.Path, "*.*", SearchOption.AllDirectories).Length, SizeHelper.GetSize(DirectoryHelper.DirSize(new DirectoryInfo(privacyScannerPath.Path))));
                                             sctotalfile += (ulong)Directory.GetFiles(privacyScannerPath.Path, "*.*", SearchOption.AllDirectories).Length;
                                             sctotalsize += DirectoryHelper.DirSize(new DirectoryInfo(privacyScannerPath.Path));
                                             Ctotalfile += (ulong)Directory.GetFiles(privacyScannerPath.Path, "*.*", SearchOption.AllDirectories).Length;
@@ -80,7 +79,7 @@ namespace Business.Privacy.Scanners
                                             // before the scanners run.
                                             DataContext.OneClickScanState.PrivacyFilesSize += DirectoryHelper.DirSize(new DirectoryInfo(privacyScannerPath.Path));
 
-                                            BadRegistryKey node = new BadRegistryKey(CheckState.Checked, PrivacyScannerPathItem.Name, privacyScannerPath.Path, "", description3);
+                                            BadRegistryKey node = new BadRegistryKey(CheckState.Checked, privacyScannerPath.Name, privacyScannerPath.Path, "", pathDescription);
                                             node.OneClickScanOverallAreas.Add(OneClickScanOverallAreaEnum.PrivacyFiles);
                                             node.PrivacyScanner = privacyScannerPath;
 
@@ -128,9 +127,9 @@ namespace Business.Privacy.Scanners
                                                 sctotalsize += flength;
                                                 Ctotalfile += 1;
                                                 Ctotalsize += flength;
-                                                description3 = string.Format("{0} Files - {1}", fcount, SizeHelper.GetSize(fsize));
+                                                pathDescription = string.Format("{0} Files - {1}", fcount, SizeHelper.GetSize(fsize));
 
-                                                BadRegistryKey node = new BadRegistryKey(CheckState.Checked, PrivacyScannerPathItem.Name, privacyScannerPath.Path, "", description3);
+                                                BadRegistryKey node = new BadRegistryKey(CheckState.Checked, privacyScannerPath.Name, privacyScannerPath.Path, "", pathDescription);
                                                 node.OneClickScanOverallAreas.Add(OneClickScanOverallAreaEnum.PrivacyFiles);
                                                 node.PrivacyScanner = privacyScannerPath;
 
@@ -150,11 +149,11 @@ namespace Business.Privacy.Scanners
                             }
                             // Section and root summaries are rebuilt after each path, so the last
                             // pass leaves the final totals.
-                            description1 = string.Format("({0} Files - {1})", sctotalfile, SizeHelper.GetSize(sctotalsize));
+                            sectionDescription = string.Format("({0} Files - {1})", sctotalfile, SizeHelper.GetSize(sctotalsize));
 
-                            description2 = string.Format("({0} Files - {1})", Ctotalfile, SizeHelper.GetSize(Ctotalsize));
+                            rootDescription = string.Format("({0} Files - {1})", Ctotalfile, SizeHelper.GetSize(Ctotalsize));
 
-                            sectionNode.SectionName = programs.Name + "  " + description1;
+                            sectionNode.SectionName = application.Name + "  " + sectionDescription;
                             sectionNode.VerifyCheckState();
                             // A section is added to the root only when it holds leaves, and
                             // once: an earlier add of the same section is removed first.
@@ -162,7 +161,7 @@ namespace Business.Privacy.Scanners
                             {
                                 DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Remove(sectionNode);
                                 DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(sectionNode);
-                                DataContext.OneClickScanState.CurrentScanner.RootNode.Problem = description2;
+                                DataContext.OneClickScanState.CurrentScanner.RootNode.Problem = rootDescription;
                             }
                         }
 
@@ -179,8 +178,8 @@ namespace Business.Privacy.Scanners
         }
 
         //fields        
-        private static string description1 = "";
-        private static string description2 = "";
+        private static string sectionDescription = "";
+        private static string rootDescription = "";
 
     }
 }
