@@ -29,10 +29,10 @@ namespace Business.Processes.Scanners
             {
 
                 //############################## Scan start ups #####################################
-                BadRegistryKey processes = new BadRegistryKey("Startup Items", "", "", "");
-                List<StartupProcess> startupObj = StartupProcessLogic.List();
+                BadRegistryKey startupItems = new BadRegistryKey("Startup Items", "", "", "");
+                List<StartupProcess> startupProcesses = StartupProcessLogic.List();
 
-                foreach (StartupProcess startupItem in startupObj)
+                foreach (StartupProcess startupItem in startupProcesses)
                 {
                     ProcessInfoTypeEnum processInfoType = ProcessInfoHelper.GetProcessInfoTypeEnum(startupItem.Path);
 
@@ -43,7 +43,7 @@ namespace Business.Processes.Scanners
                         BadRegistryKey node = new BadRegistryKey(CheckState.Unchecked, startupItem.Item, startupItem.Path, "", startupItem.Args);
                         node.StartupProcess = startupItem;
 
-                        processes.Nodes.Add(node);
+                        startupItems.Nodes.Add(node);
                         DataContext.OneClickScanState.ItemsToFixCount++;
 
                         if (processInfoType == ProcessInfoTypeEnum.Malware)
@@ -55,22 +55,22 @@ namespace Business.Processes.Scanners
                         node.OneClickScanOverallAreas.Add(OneClickScanOverallAreaEnum.StartupProcesses);
                     }
                 }
-                processes.VerifyCheckState();
-                if (processes.Nodes.Count > 0)
+                startupItems.VerifyCheckState();
+                if (startupItems.Nodes.Count > 0)
                 {
-                    DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(processes);
+                    DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(startupItems);
                 }
 
                 //############################## Scan processes currently running #####################################
                 ConnectionOptions oConn = new ConnectionOptions();
-                ManagementScope msMyCImagine = new ManagementScope(@"\\localhost", oConn);
+                ManagementScope scope = new ManagementScope(@"\\localhost", oConn);
                 ObjectQuery oq = new ObjectQuery("select * from Win32_Process");
-                ManagementObjectSearcher query2 = new ManagementObjectSearcher(msMyCImagine, oq);
-                ManagementObjectCollection queryCollection2 = query2.Get();
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, oq);
+                ManagementObjectCollection processCollection = searcher.Get();
 
-                BadRegistryKey processes2 = new BadRegistryKey("Running Processes", "", "", "");
+                BadRegistryKey runningProcesses = new BadRegistryKey("Running Processes", "", "", "");
 
-                foreach (ManagementObject mo in queryCollection2)
+                foreach (ManagementObject mo in processCollection)
                 {
                     DataContext.OneClickScanState.CurrentScannedObject = (string)mo["Name"];
 
@@ -103,7 +103,7 @@ namespace Business.Processes.Scanners
                         }
                         BadRegistryKey node = new BadRegistryKey((isChecked) ? CheckState.Checked : CheckState.Unchecked, name, path, processId.ToString(), string.Format("{0} Memory, {1}", SizeHelper.GetSize((ulong)mo["WorkingSetSize"]), fDescription));
 
-                        processes2.Nodes.Add(node);
+                        runningProcesses.Nodes.Add(node);
                         DataContext.OneClickScanState.ItemsToFixCount++;
 
                         if (processInfoType == ProcessInfoTypeEnum.Malware)
@@ -116,10 +116,10 @@ namespace Business.Processes.Scanners
                         node.OneClickScanOverallAreas.Add(OneClickScanOverallAreaEnum.ActiveProcesses);
                     }
                 }
-                processes2.VerifyCheckState();
-                if (processes2.Nodes.Count > 0)
+                runningProcesses.VerifyCheckState();
+                if (runningProcesses.Nodes.Count > 0)
                 {
-                    DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(processes2);
+                    DataContext.OneClickScanState.CurrentScanner.RootNode.Nodes.Add(runningProcesses);
 
                 }
 
