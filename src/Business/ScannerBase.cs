@@ -15,7 +15,7 @@ namespace Business
 
         public override string ToString()
         {
-            return (string)this.ScannerName.Clone();
+            return this.ScannerName;
         }
     }
 }

@@ -35,15 +35,15 @@ namespace Business.Privacy
             }
         }
 
-        private static void StartScanner(ScannerBase scannerName)
+        private static void StartScanner(ScannerBase scanner)
         {
-            DataContext.OneClickScanState.CurrentScanner = scannerName;
+            DataContext.OneClickScanState.CurrentScanner = scanner;
             // Scan is static, so it is bound by reflection from the runtime type; a scanner type
             // without a public static Scan fails at CreateDelegate.
-            MethodInfo method = scannerName.GetType().GetMethod("Scan", BindingFlags.Static | BindingFlags.Public);
+            MethodInfo method = scanner.GetType().GetMethod("Scan", BindingFlags.Static | BindingFlags.Public);
             ScanDelegate scanHandler = (ScanDelegate)System.Delegate.CreateDelegate(typeof(ScanDelegate), method);
 
-            scannerName.RootNode.SectionName = scannerName.ScannerName;
+            scanner.RootNode.SectionName = scanner.ScannerName;
             try
             {
 
@@ -52,7 +52,7 @@ namespace Business.Privacy
             finally
             {
                 DataContext.OneClickScanState.CurrentScanner.RootNode.VerifyCheckState();
-                if (scannerName.RootNode.Nodes.Count > 0)
+                if (scanner.RootNode.Nodes.Count > 0)
                 {
                     DataContext.OneClickScanState.ItemsTreeModel.Nodes.Add(DataContext.OneClickScanState.CurrentScanner.RootNode);
                     DataContext.OneClickScanState.PrivacyNodes.Add(DataContext.OneClickScanState.CurrentScanner.RootNode);
@@ -60,8 +60,8 @@ namespace Business.Privacy
 
             }
 
-            scannerName.RootNode.SectionName = scannerName.ScannerName;
-            DataContext.OneClickScanState.CurrentSection = scannerName.ScannerName;
+            scanner.RootNode.SectionName = scanner.ScannerName;
+            DataContext.OneClickScanState.CurrentSection = scanner.ScannerName;
         }
     }
 }
