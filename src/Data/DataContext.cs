@@ -42,9 +42,6 @@ namespace Data
 			using (var processRoots = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(Assembly.GetExecutingAssembly().GetName().Name + ".PrivacyAndHistoryCleaner.csv")))
 			using (var csv = new CsvReader(processRoots, false, ';'))
 			{
-				int fieldCount = csv.FieldCount;
-				string[] headers = csv.GetFieldHeaders();
-
 				while (csv.ReadNextRecord())
 				{
 					// Rows form a tree: column 0 starts a root, column 1 an application under the

@@ -11,42 +11,18 @@ namespace LumenWorks.Framework.IO.Csv
     public class CsvReader : IDisposable
     {
         private readonly CsvParser _parser;
-        private readonly string[] _headers = new string[0];
         private string[] _record = new string[0];
-        // The first record is read ahead so that FieldCount is known before ReadNextRecord.
-        private bool _isFirstRecordPending;
 
         public CsvReader(TextReader reader, bool hasHeaders, char delimiter)
         {
             _parser = new CsvParser(reader, new CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = delimiter.ToString() });
-            if (hasHeaders && _parser.Read())
+            if (hasHeaders)
             {
-                _headers = _parser.Record;
+                _parser.Read();
             }
-            _isFirstRecordPending = ReadRecord();
-        }
-
-        public int FieldCount
-        {
-            get { return Math.Max(_headers.Length, _record.Length); }
-        }
-
-        public string[] GetFieldHeaders()
-        {
-            return _headers;
         }
 
         public bool ReadNextRecord()
-        {
-            if (_isFirstRecordPending)
-            {
-                _isFirstRecordPending = false;
-                return true;
-            }
-            return ReadRecord();
-        }
-
-        private bool ReadRecord()
         {
             if (!_parser.Read())
             {
